@@ -5,7 +5,6 @@ using NLayer;
 using NWaves.Audio;
 using NWaves.FeatureExtractors;
 using NWaves.FeatureExtractors.Options;
-using NWaves.Signals;
 
 namespace Mirage
 {
@@ -50,15 +49,7 @@ namespace Mirage
                     {
                         WaveFile wave = new WaveFile(stream);
                         samplingRate = wave.WaveFmt.SamplingRate;
-                        for (int i = 0; i < wave.Signals[0].Length; i++)
-                        {
-                            float sum = 0;
-                            foreach (DiscreteSignal signal in wave.Signals)
-                            {
-                                sum += signal[i];
-                            }
-                            samples.Add(sum / wave.Signals.Count);
-                        }
+                        samples.AddRange(wave[Channels.Average].Samples);
                     }
                 }
 
