@@ -45,15 +45,15 @@ namespace MirageTest
 
             foreach(IITTrack track in tracks)
             {
-                // Each lookup assumes the XML holds an entry for this TrackDatabaseID with a
-                // "Location" key; a missing one throws KeyNotFoundException and stops the whole
-                // run.
+                // Each lookup assumes the XML holds an entry for this TrackDatabaseID; a track
+                // without a "Location" key (a stream or a missing file) is skipped.
+                if (!((Dictionary<string, object>)library[track.TrackDatabaseID.ToString()]).ContainsKey("Location")) continue;
                 Console.WriteLine("Analyzing: " + ((Dictionary<string, object>)library[track.TrackDatabaseID.ToString()])["Location"]);
 
-                // Remove(0, 17) drops a fixed 17-character prefix of the Location URL so Analyze
-                // gets a local path; a location with a different prefix length yields a wrong
-                // path.
-                Mirage.Scms scms = Mirage.Mir.Analyze(((Dictionary<string, object>)library[track.TrackDatabaseID.ToString()])["Location"].ToString().Remove(0, 17));
+                // Remove(0, 17) drops a fixed 17-character prefix of the Location URL, and the
+                // rest is unescaped, so Analyze gets a local path; a location with a different
+                // prefix length yields a wrong path.
+                Mirage.Scms scms = Mirage.Mir.Analyze(Uri.UnescapeDataString(((Dictionary<string, object>)library[track.TrackDatabaseID.ToString()])["Location"].ToString().Remove(0, 17)));
                 // Analyze can return null, and such tracks are skipped without being stored.
                 if(scms != null) db.AddTrack(track.TrackDatabaseID, scms);
 
@@ -149,7 +149,7 @@ namespace MirageTest
                 case "real":
                     {
                         string s = readString(reader);
-                        return Double.Parse(s);
+                        return Double.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                 case "date":
@@ -224,7 +224,7 @@ namespace MirageTest
                 {
                     firstRead = reader.Read();
                 }
-                while (firstRead && reader.NodeType != XmlNodeType.Element && reader.NodeType != XmlNodeType.EndElement);
+                while (firstRead && reader.NodeType != XmlNodeType.Element && (reader.NodeType != XmlNodeType.EndElement || reader.Name != "array"));
                 if (!firstRead)
                 {
                     break;

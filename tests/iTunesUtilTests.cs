@@ -22,7 +22,8 @@ namespace MirageTest.Tests
                 + "<key>i</key><integer>-42</integer>\n<key>r</key><real>2.5</real>\n"
                 + "<key>d</key><date>2009-05-13T20:23:55Z</date>\n<key>t</key><true/>\n<key>f</key><false/>\n"
                 + "<key>b</key><data>AQID</data>\n<key>n</key><dict><key>k</key><string>v</string></dict>\n"
-                + "<key>a</key><array><dict><key>x</key><integer>1</integer></dict><dict></dict></array>\n</dict>");
+                + "<key>a</key><array><dict><key>x</key><integer>1</integer></dict><dict></dict></array>\n"
+                + "<key>l</key><array><string>x</string><integer>2</integer></array>\n</dict>");
 
             Assert.Equal("text", dict["s"]);
             Assert.Equal(-42L, dict["i"]);
@@ -36,6 +37,7 @@ namespace MirageTest.Tests
             Assert.Equal(2, array.Count);
             Assert.Equal(1L, ((Dictionary<string, object>)array[0])["x"]);
             Assert.Empty((Dictionary<string, object>)array[1]);
+            Assert.Equal(new List<object> { "x", 2L }, dict["l"]);
         }
 
         [Fact]
