@@ -15,7 +15,6 @@ namespace MirageTest
             Dictionary<string, object> library = new Dictionary<string, object>();
             Mirage.Db db = new Mirage.Db();
 
-            string nodeName;
             using (XmlTextReader reader = new XmlTextReader(iTunes.LibraryXMLPath))
             {
                 // Setting XmlResolver to null stops the reader from fetching the plist DTD or any
@@ -24,12 +23,10 @@ namespace MirageTest
 
                 while (reader.Read() && (reader.NodeType != XmlNodeType.Element || reader.Name != "plist"))
                 {
-                    nodeName = reader.Name;
                 }
 
                 while (reader.Read() && (reader.NodeType != XmlNodeType.Element || reader.Name != "dict"))
                 {
-                    nodeName = reader.Name;
                 }
 
 
@@ -37,7 +34,6 @@ namespace MirageTest
                 // ID strings; the first one (skipped above) is the library's top-level dictionary.
                 while (reader.Read() && (reader.NodeType != XmlNodeType.Element || reader.Name != "dict"))
                 {
-                    nodeName = reader.Name;
                 }
 
                 library = iTunesUtil.readDictionary(reader);
